@@ -1023,6 +1023,8 @@ namespace _01.Scripts
                 // components the template already has.
                 homing.speed = speed;
                 homing.damage = 10f;
+                // Copies of the inactive fallback template start inactive.
+                missile.SetActive(true);
             }
             yield return new WaitForSeconds(0.7f);
         }
@@ -1036,8 +1038,8 @@ namespace _01.Scripts
                 // summonPrefab has no fallback. If it is not assigned, Instantiate fails and this
                 // pattern ends.
                 GameObject minion = Instantiate(summonPrefab, spawnPos, Quaternion.identity);
-                if (minion.GetComponent<MinionEnemy>() == null)
-                    minion.AddComponent<MinionEnemy>();
+                if (minion.GetComponent<GondrSummon>() == null)
+                    minion.AddComponent<GondrSummon>();
             }
             yield return new WaitForSeconds(1f);
         }
@@ -1236,7 +1238,7 @@ namespace _01.Scripts
                 var rb = projectilePrefab.AddComponent<Rigidbody2D>();
                 rb.gravityScale = 0f;
                 
-                projectilePrefab.AddComponent<BossProjectile>();
+                projectilePrefab.AddComponent<PurinProjectile>();
                 projectilePrefab.SetActive(false);
             }
         }
@@ -1259,8 +1261,11 @@ namespace _01.Scripts
             if (!projectile.CompareTag("BossProjectile"))
                 projectile.tag = "BossProjectile";
             
-            if (projectile.GetComponent<BossProjectile>() == null)
-                projectile.AddComponent<BossProjectile>();
+            if (projectile.GetComponent<PurinProjectile>() == null)
+                projectile.AddComponent<PurinProjectile>();
+
+            // Copies of the inactive fallback template start inactive, so each shot is turned on here.
+            projectile.SetActive(true);
         }
 
         // === 보스 씬 리셋 ===
@@ -1281,13 +1286,18 @@ namespace _01.Scripts
             originalPosition = spawnPosition;
             transform.position = spawnPosition;
             currentPhase = BossPhase.Phase1;
+            // The death sweep destroys the fallback templates too (their names hold "Projectile",
+            // "Laser" and "Explosion").
+            EnsureProjectilePrefab();
+            if (laserPrefab == null) laserPrefab = CreatePolishedLaserPrefab();
+            if (explosionPrefab == null) explosionPrefab = CreateRedExplosionPrefab();
             isInvincible = false;
             // Patterns stay off until StartDialogRoutine finishes and turns them back on.
             isPatternActive = false;
-            StartCoroutine(StartDialogRoutine());
-            // The object is activated after the coroutine is started. This relies on the object
-            // already being active, because Unity does not run coroutines on inactive objects.
+            // The object is activated before the coroutine is started, because Unity does not run
+            // coroutines on inactive objects.
             gameObject.SetActive(true);
+            StartCoroutine(StartDialogRoutine());
         }
 
         private IEnumerator PhaseTransition(BossPhase nextPhase)

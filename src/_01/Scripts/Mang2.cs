@@ -136,7 +136,7 @@ namespace _01.Scripts
                 Rigidbody2D rb = projectilePrefab.AddComponent<Rigidbody2D>();
                 rb.gravityScale = 0f;
 
-                projectilePrefab.AddComponent<BossProjectile>();
+                projectilePrefab.AddComponent<PurinProjectile>();
                 projectilePrefab.SetActive(false);
             }
         }
@@ -281,7 +281,7 @@ namespace _01.Scripts
                 SetupProjectile(projectile);
 
                 // 데미지 설정
-                BossProjectile bp = projectile.GetComponent<BossProjectile>();
+                PurinProjectile bp = projectile.GetComponent<PurinProjectile>();
                 if (bp != null)
                     bp.SetDamage(attackDamage);
 
@@ -372,7 +372,7 @@ namespace _01.Scripts
                     // 정규화된 설정 (Collider 추가 등)
                     SetupProjectile(projectile);
 
-                    BossProjectile bp = projectile.GetComponent<BossProjectile>();
+                    PurinProjectile bp = projectile.GetComponent<PurinProjectile>();
                     if (bp != null) bp.SetDamage(attackDamage);
 
                     spawnedCount++;
@@ -525,10 +525,13 @@ namespace _01.Scripts
             }
 
             // BossProjectile 스크립트 추가
-            if (projectile.GetComponent<BossProjectile>() == null)
+            if (projectile.GetComponent<PurinProjectile>() == null)
             {
-                projectile.AddComponent<BossProjectile>();
+                projectile.AddComponent<PurinProjectile>();
             }
+
+            // Copies of the inactive fallback template start inactive, so each shot is turned on here.
+            projectile.SetActive(true);
         }
 
         /// <summary>
@@ -582,6 +585,9 @@ namespace _01.Scripts
             {
                 Destroy(proj);
             }
+
+            // The death sweep destroys the fallback template too (its name holds "Projectile").
+            EnsureProjectilePrefab();
 
             isInvincible = false;
             // The boss stays passive until StartDialogRoutine finishes the intro again.

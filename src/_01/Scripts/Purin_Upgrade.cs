@@ -128,9 +128,10 @@ namespace _01.Scripts
             PurinProjectile comp = projectile.GetComponent<PurinProjectile>();
             if (comp == null) comp = projectile.AddComponent<PurinProjectile>();
             comp.SetDamage(damage);
-            // Copies of the deactivated fallback prefab start inactive too, so this velocity has
-            // no effect until something activates them.
             if (rb != null) rb.linearVelocity = dir.normalized * speed;
+            // Copies of the deactivated fallback prefab start inactive too, so each shot is
+            // turned on here.
+            projectile.SetActive(true);
         }
 
         void Start()
@@ -688,7 +689,8 @@ namespace _01.Scripts
         public void ResetBoss()
         {
             // Stops coroutines before clearing the flags, so a running Explode or pattern cannot
-            // overwrite the reset state. isInvincible and isPatternActive are left as they are.
+            // overwrite the reset state. The intro routine below resets isInvincible and
+            // isPatternActive.
             StopAllCoroutines();
             currentHealth = maxHealth;
 
@@ -714,7 +716,11 @@ namespace _01.Scripts
             lastPatternTime = 0f;
             transform.position = originalPosition;
             PickNewMoveTarget();
+            // The death sweep destroys the fallback templates too (PurinProjectile, PurinBigBall).
+            EnsureProjectilePrefab();
+            EnsureBigBallPrefab();
             gameObject.SetActive(true);
+            StartCoroutine(StartDialogRoutine());
         }
 
         /// <summary>

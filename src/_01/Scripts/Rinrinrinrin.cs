@@ -126,6 +126,8 @@ namespace _01.Scripts
             {
                 projectile.AddComponent<RinrinProjectile>();
             }
+            // Copies of the inactive fallback template start inactive, so each shot is turned on here.
+            projectile.SetActive(true);
         }
 
         private void Start()
@@ -613,15 +615,17 @@ namespace _01.Scripts
 
             // 대사 초기화
             InitializeDialog();
+            // The death sweep destroys the fallback template too (its name holds "Projectile").
+            EnsureProjectilePrefab();
 
             // 보스 등장 대사 출력 코루틴 실행
             isInvincible = false;
             // Patterns stay off until StartDialogRoutine finishes. That routine sets invincibility
-            // itself.
+            // itself. The object is reactivated first, because coroutines cannot start on an
+            // inactive object.
             isPatternActive = false;
-            StartCoroutine(StartDialogRoutine());
-
             gameObject.SetActive(true);
+            StartCoroutine(StartDialogRoutine());
         }
 
     }

@@ -101,7 +101,7 @@ public static class Stage
         return player;
     }
 
-    /// <summary>A boss with its trigger collider; the dialog template for DummyBoss, the summon for Gondr, the Cinemachine camera for Rinrinrinrin.</summary>
+    /// <summary>A boss with its trigger collider and health bar (DummyBoss makes its own); the dialog template for DummyBoss, the summon for Gondr, the Cinemachine camera for Rinrinrinrin.</summary>
     public static T AddBoss<T>(Vector3 position) where T : MonoBehaviour
     {
         GameObject go = Inactive(typeof(T).Name, position);
@@ -111,6 +111,7 @@ public static class Stage
         body.isTrigger = true;
         T boss = go.AddComponent<T>();
         if (boss is Mang2 || boss is Rinrinrinrin || boss is Gondr) StandIn.SetField(boss, "spawnPosition", position);
+        if (!(boss is DummyBoss)) StandIn.SetField(boss, "bossHealthBar", Child(go, "HealthBar", Vector3.up * 2f).gameObject.AddComponent<BossHealthBar>());
         if (boss is DummyBoss) StandIn.SetField(boss, "dialogTextPrefab", DialogPrefab());
         if (boss is Gondr) StandIn.SetField(boss, "summonPrefab", SummonPrefab());
         if (boss is Rinrinrinrin)

@@ -56,6 +56,8 @@ public abstract class StageTest : IDisposable
     protected static int CountActive(string name) =>
         Array.FindAll(UnityEngine.Object.FindObjectsByType<GameObject>(FindObjectsInactive.Exclude, FindObjectsSortMode.None), o => o.name == name).Length;
 
+    /// <summary>Whether a dialog shows the line (a copy of the dialog template, which holds a line of its own).</summary>
     protected static bool Says(string line) =>
-        Array.Exists(UnityEngine.Object.FindObjectsByType<TMPro.TextMeshProUGUI>(FindObjectsInactive.Exclude, FindObjectsSortMode.None), t => t.text == line);
+        Array.Exists(UnityEngine.Object.FindObjectsByType<TMPro.TextMeshProUGUI>(FindObjectsInactive.Exclude, FindObjectsSortMode.None),
+            t => t.text == line && t.name.EndsWith("(Clone)"));
 }

@@ -8,7 +8,7 @@ namespace UnityEngine
 {
     public enum KeyCode
     {
-        None, Space, Return, Escape,
+        None, Space,
         A, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
         UpArrow, DownArrow, RightArrow, LeftArrow, RightShift, LeftShift, RightControl, LeftControl
     }
@@ -100,8 +100,6 @@ namespace UnityEngine.InputSystem
             switch (control)
             {
                 case "space": return KeyCode.Space;
-                case "enter": return KeyCode.Return;
-                case "escape": return KeyCode.Escape;
                 case "leftCtrl": return KeyCode.LeftControl;
                 case "rightCtrl": return KeyCode.RightControl;
             }

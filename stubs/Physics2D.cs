@@ -65,7 +65,6 @@ namespace UnityEngine
 
     public struct ContactPoint2D
     {
-        public Vector2 point;
         public Vector2 normal;
     }
 
@@ -73,14 +72,12 @@ namespace UnityEngine
     {
         public GameObject gameObject { get; internal set; }
         public Collider2D collider { get; internal set; }
-        public Collider2D otherCollider { get; internal set; }
         public ContactPoint2D[] contacts { get; internal set; }
     }
 
     public struct RaycastHit2D
     {
         public Collider2D collider;
-        public Vector2 point;
         public float distance;
     }
 
@@ -136,7 +133,7 @@ namespace UnityEngine
                 if ((layerMask & (1 << c.gameObject.layer)) == 0) continue;
                 float d = RayDistance(origin, dir, c.Shape);
                 if (d >= 0f && d <= distance && d < nearest.distance)
-                    nearest = new RaycastHit2D { collider = c, distance = d, point = origin + dir * d };
+                    nearest = new RaycastHit2D { collider = c, distance = d };
             }
             return nearest.collider is null ? default : nearest;
         }
@@ -204,16 +201,15 @@ namespace UnityEngine
                 }
                 else
                 {
-                    Notify(a, "OnCollisionEnter2D", Collision(b, a, normal));
-                    Notify(b, "OnCollisionEnter2D", Collision(a, b, -normal));
+                    Notify(a, "OnCollisionEnter2D", Collision(b, normal));
+                    Notify(b, "OnCollisionEnter2D", Collision(a, -normal));
                 }
             }
         }
 
-        private static Collision2D Collision(Collider2D other, Collider2D self, Vector2 normal) => new Collision2D
+        private static Collision2D Collision(Collider2D other, Vector2 normal) => new Collision2D
         {
-            gameObject = other.gameObject, collider = other, otherCollider = self,
-            contacts = new[] { new ContactPoint2D { normal = normal, point = self.transform.position } }
+            gameObject = other.gameObject, collider = other, contacts = new[] { new ContactPoint2D { normal = normal } }
         };
 
         /// <summary>Messages go to the collider's object and, for a child collider, to its rigidbody's object.</summary>
@@ -231,7 +227,7 @@ namespace UnityEngine
             {
                 Vector2 d = a.center - b.center;
                 float distance = d.magnitude;
-                normal = distance > 1e-6f ? d / distance : Vector2.up;
+                normal = distance > 1e-6f ? d / distance : new Vector2(0f, 1f);
                 return a.radius + b.radius - distance;
             }
             if (a.box && b.box)

@@ -10,7 +10,6 @@ namespace UnityEngine
         /// <summary>The stand-in's fixed screen, in pixels.</summary>
         private const float ScreenWidth = 1920f, ScreenHeight = 1080f;
 
-        public bool orthographic = true;
         public float orthographicSize = 5f;
         public float nearClipPlane = 0.3f;
         public float aspect => ScreenWidth / ScreenHeight;
@@ -77,10 +76,10 @@ namespace UnityEngine
 
     public sealed class Sprite : Object
     {
-        public Texture2D texture { get; private set; }
-        public Rect rect { get; private set; }
-        public Vector2 pivot { get; private set; }
-        public float pixelsPerUnit { get; private set; }
+        private Texture2D texture;
+        private Rect rect;
+        private Vector2 pivot;
+        private float pixelsPerUnit;
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100f) =>
             new Sprite { texture = texture, rect = rect, pivot = pivot, pixelsPerUnit = pixelsPerUnit };
@@ -100,7 +99,6 @@ namespace UnityEngine
         }
 
         public void SetPixel(int x, int y, Color color) => pixels[y * width + x] = color;
-        public Color GetPixel(int x, int y) => pixels[y * width + x];
         public void SetPixels(Color[] colors) => Array.Copy(colors, pixels, pixels.Length);
         public void Apply() { }
     }
@@ -127,9 +125,8 @@ namespace UnityEngine
 
         public Material(Shader shader) { this.shader = shader; }
 
-        public Color color { get => GetColor(ColorId); set => SetColor(ColorId, value); }
+        public Color color { get => colors.TryGetValue(ColorId, out Color c) ? c : Color.white; set => SetColor(ColorId, value); }
         public void SetColor(int nameID, Color value) => colors[nameID] = value;
-        public Color GetColor(int nameID) => colors.TryGetValue(nameID, out Color c) ? c : Color.white;
         public void EnableKeyword(string keyword) => keywords.Add(keyword);
     }
 
@@ -148,8 +145,8 @@ namespace UnityEngine
 
     public sealed class Gradient
     {
-        public GradientColorKey[] colorKeys { get; private set; } = new GradientColorKey[0];
-        public GradientAlphaKey[] alphaKeys { get; private set; } = new GradientAlphaKey[0];
+        private GradientColorKey[] colorKeys = new GradientColorKey[0];
+        private GradientAlphaKey[] alphaKeys = new GradientAlphaKey[0];
 
         public void SetKeys(GradientColorKey[] colorKeys, GradientAlphaKey[] alphaKeys)
         {
@@ -158,22 +155,15 @@ namespace UnityEngine
         }
     }
 
-    public struct Keyframe
-    {
-        public float time, value;
-        public Keyframe(float time, float value) { this.time = time; this.value = value; }
-    }
-
     public sealed class AnimationCurve
     {
-        private readonly List<Keyframe> keyList = new List<Keyframe>();
-        public Keyframe[] keys => keyList.ToArray();
+        private readonly List<(float time, float value)> keys = new List<(float, float)>();
 
         public int AddKey(float time, float value)
         {
-            keyList.Add(new Keyframe(time, value));
-            keyList.Sort((a, b) => a.time.CompareTo(b.time));
-            return keyList.FindIndex(k => k.time == time);
+            keys.Add((time, value));
+            keys.Sort((a, b) => a.time.CompareTo(b.time));
+            return keys.IndexOf((time, value));
         }
     }
 
@@ -225,7 +215,7 @@ namespace UnityEngine
         {
             public bool enabled = true;
             public MinMaxCurve rateOverTime = 10f;
-            public Burst[] bursts { get; private set; } = new Burst[0];
+            private Burst[] bursts = new Burst[0];
             public void SetBursts(Burst[] bursts) => this.bursts = bursts;
         }
 

@@ -307,4 +307,36 @@ public class BossTests : StageTest
         Assert.True(Says(intro));
         Assert.True(RunUntil(() => CountActive(shot) > 0, 40f));
     }
+
+    [Fact]
+    public void Gondr_draws_each_phase_patterns()
+    {
+        Arena();
+        NewPlayer(new Vector3(-8f, -5f, 0f), 1000000);
+        Gondr boss = Boss<Gondr>(new Vector3(6f, -3f, 0f));
+        Run(2.1f);
+        var seen = new HashSet<string>();
+        void Watch(float seconds) => RunUntil(() =>
+        {
+            foreach (string name in new[] { "BossProjectile(Clone)", "Summon(Clone)", "GondrSingleLaser", "RedExplosion(Clone)", "GondrTrackingLaser", "TrapZone", "ExplosionWarning" })
+                if (Named(name) != null) seen.Add(name);
+            if (UnityEngine.Object.FindAnyObjectByType<HomingProjectile>() != null) seen.Add("homing");
+            if (Vector3.Distance(boss.transform.position, new Vector3(6f, -3f, 0f)) > 1f) seen.Add("teleport");
+            if (Says(boss.reversePatternDialog)) seen.Add("reverse");
+            return false;
+        }, seconds);
+
+        Watch(40f);
+        Assert.Equal(new HashSet<string> { "BossProjectile(Clone)", "GondrSingleLaser", "RedExplosion(Clone)", "Summon(Clone)", "homing" }, seen);
+        seen.Clear();
+        boss.TakeDamage(700f);
+        Run(2.6f);
+        Watch(40f);
+        Assert.Subset(seen, new HashSet<string> { "GondrTrackingLaser", "TrapZone", "ExplosionWarning" });
+        seen.Clear();
+        boss.TakeDamage(1100f);
+        Run(2.6f);
+        Watch(60f);
+        Assert.Subset(seen, new HashSet<string> { "TrapZone", "teleport", "reverse" });
+    }
 }

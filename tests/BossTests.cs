@@ -45,6 +45,15 @@ public class BossTests : StageTest
     private static bool Kill(MonoBehaviour boss, float seconds) =>
         RunUntil(() => { if (Time.frameCount % 50 == 0) Call(boss, "TakeDamage", 100000f); return !boss.gameObject.activeSelf; }, seconds);
 
+    /// <summary>After the farewell line: onBossDefeated has fired, the defeat has reached the player, the boss is deactivated.</summary>
+    private void AssertDefeatedAfterFarewell(MonoBehaviour boss)
+    {
+        Run(2.5f);
+        Assert.Equal(1, defeated);
+        Assert.True(PlayerWon);
+        Assert.False(boss.gameObject.activeSelf);
+    }
+
     [Fact]
     public void Boss_manager_passes_a_defeat_to_the_player()
     {
@@ -72,10 +81,7 @@ public class BossTests : StageTest
         StandIn.Step(0.02f);
         Assert.True(Says(boss.deathDialog));
         Assert.Equal(0, defeated);
-        Run(2.5f);
-        Assert.Equal(1, defeated);
-        Assert.True(PlayerWon);
-        Assert.False(boss.gameObject.activeSelf);
+        AssertDefeatedAfterFarewell(boss);
 
         boss.ResetBoss();
         Assert.True(boss.gameObject.activeSelf);
@@ -106,14 +112,11 @@ public class BossTests : StageTest
         StandIn.Step(0.02f);
         Assert.True(Says("custom farewell"));
         Assert.Equal(0, CountActive("BossProjectile(Clone)"));
-        Run(2.5f);
-        Assert.Equal(1, defeated);
-        Assert.True(PlayerWon);
-        Assert.False(boss.gameObject.activeSelf);
+        AssertDefeatedAfterFarewell(boss);
     }
 
     [Fact]
-    public void Rinrinrinrin_takes_the_camera_for_its_lines_rings_dashes_lasers_and_barrages_before_dying()
+    public void Rinrinrinrin_takes_the_camera_for_its_lines_rings_lasers_and_barrages_before_dying()
     {
         Arena();
         Player player = NewPlayer(new Vector3(-10f, -5f, 0f), 1000);
@@ -133,10 +136,7 @@ public class BossTests : StageTest
         boss.TakeDamage(1000f);
         Assert.True(RunUntil(() => Says(boss.deathDialog), 5f));
         Assert.Equal(0, CountActive("RinrinProjectile(Clone)"));
-        Run(2.5f);
-        Assert.Equal(1, defeated);
-        Assert.True(PlayerWon);
-        Assert.False(boss.gameObject.activeSelf);
+        AssertDefeatedAfterFarewell(boss);
     }
 
     [Fact]
@@ -187,10 +187,7 @@ public class BossTests : StageTest
         boss.TakeDamage(1000f);
         StandIn.Step(0.02f);
         Assert.True(Says("bye"));
-        Run(2.5f);
-        Assert.Equal(1, defeated);
-        Assert.True(PlayerWon);
-        Assert.False(boss.gameObject.activeSelf);
+        AssertDefeatedAfterFarewell(boss);
     }
 
     [Theory]
@@ -242,10 +239,7 @@ public class BossTests : StageTest
         Assert.True(RunUntil(() => Says(boss.deathDialog), 30f));
         Assert.Equal(8f, camera.orthographicSize);
         Assert.Equal(0, CountActive("BossProjectile(Clone)"));
-        Run(2.5f);
-        Assert.Equal(1, defeated);
-        Assert.True(PlayerWon);
-        Assert.False(boss.gameObject.activeSelf);
+        AssertDefeatedAfterFarewell(boss);
     }
 
     [Fact]

@@ -56,8 +56,8 @@ public static class Stage
         return box;
     }
 
-    /// <summary>The player with its HUD, its input actions, and a trigger sensor above its feet that meets one-way platforms.</summary>
-    public static Player Player(Vector3 position)
+    /// <summary>The player with its HUD, its input actions (the project's, unless others are given), and a trigger sensor above its feet that meets one-way platforms.</summary>
+    public static Player Player(Vector3 position, InputActionAsset actions = null)
     {
         GameObject go = Inactive("Player", position);
         go.tag = "Player";
@@ -69,7 +69,7 @@ public static class Stage
         go.AddComponent<SpriteRenderer>();
         go.AddComponent<Animator>();
         PlayerInput input = go.AddComponent<PlayerInput>();
-        input.actions = InputActionAsset.FromJson(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "InputSystem_Actions.inputactions")));
+        input.actions = actions ?? InputActionAsset.FromJson(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "InputSystem_Actions.inputactions")));
 
         PlayerMovement movement = go.AddComponent<PlayerMovement>();
         StandIn.SetField(movement, "playerInput", input);

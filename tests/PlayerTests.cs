@@ -237,4 +237,30 @@ public class PlayerTests : StageTest
         Assert.Equal(2f, purin.transform.localScale.x, 3);
         Assert.Equal(0, CountActive("Bullet(Clone)"));
     }
+
+    [Fact]
+    public void Ctrl_and_Shift_actions_in_the_asset_win_over_the_legacy_keys()
+    {
+        const string json = @"{ ""name"": ""Custom"", ""maps"": [ { ""name"": ""Player"",
+            ""actions"": [ { ""name"": ""Move"" }, { ""name"": ""Jump"" }, { ""name"": ""Ctrl"" }, { ""name"": ""Shift"" } ],
+            ""bindings"": [ { ""name"": """", ""path"": ""<Keyboard>/space"", ""action"": ""Jump"" },
+                            { ""name"": """", ""path"": ""<Keyboard>/e"", ""action"": ""Ctrl"" },
+                            { ""name"": """", ""path"": ""<Keyboard>/q"", ""action"": ""Shift"" } ] } ] }";
+        Stage.MainCamera();
+        Ground(-6f);
+        Player player = Stage.Player(new Vector3(0f, -5f, 0f), UnityEngine.InputSystem.InputActionAsset.FromJson(json));
+        Run(0.1f);
+        StandIn.Press(KeyCode.LeftShift);
+        StandIn.Press(KeyCode.LeftControl);
+        Run(0.1f);
+        Assert.Equal(0f, Body(player).linearVelocity.y, 3);
+        Assert.NotEqual(Color.blue, Sprite(player).color);
+
+        StandIn.Press(KeyCode.E);
+        Run(0.1f);
+        Assert.Equal(Color.blue, Sprite(player).color);
+        StandIn.Press(KeyCode.Q);
+        StandIn.Step(0.02f);
+        Assert.InRange(Body(player).linearVelocity.y, 49.5f, 50f);
+    }
 }

@@ -41,9 +41,9 @@ public class BossTests : StageTest
     private static float BarWidth => Named("HealthFill").transform.localScale.x;
     private bool PlayerWon => log.ToString().Contains("플레이어 승리");
 
-    /// <summary>Hits the boss hard every second until it is deactivated by its death.</summary>
-    private static bool Kill(MonoBehaviour boss, float seconds) =>
-        RunUntil(() => { if (Time.frameCount % 50 == 0) Call(boss, "TakeDamage", 100000f); return !boss.gameObject.activeSelf; }, seconds);
+    /// <summary>Hits the boss hard every second until it is deactivated by its death, or until the given condition holds.</summary>
+    private static bool Kill(MonoBehaviour boss, float seconds, Func<bool> until = null) =>
+        RunUntil(() => { if (Time.frameCount % 50 == 0) Call(boss, "TakeDamage", 100000f); return until?.Invoke() ?? !boss.gameObject.activeSelf; }, seconds);
 
     /// <summary>After the farewell line: onBossDefeated has fired, the defeat has reached the player, the boss is deactivated.</summary>
     private void AssertDefeatedAfterFarewell(MonoBehaviour boss)
@@ -299,7 +299,12 @@ public class BossTests : StageTest
         Call(boss, "ResetBoss");
         StandIn.Step(0.02f);
         Assert.True(Says(intro));
+        Assert.True(boss.GetComponentInChildren<BossHealthBar>().gameObject.activeSelf);
         Assert.True(RunUntil(() => CountActive(shot) > 0, 40f));
+        if (!(boss is Gondr)) return;
+        // A second final phase fires its rings of 24 shots again.
+        Assert.True(Kill(boss, 60f, () => Named("NoiseOverlay").GetComponent<SpriteRenderer>().color.a > 0f));
+        Assert.True(RunUntil(() => CountActive(shot) >= 24, 3f));
     }
 
     [Fact]

@@ -398,6 +398,7 @@ namespace _01.Scripts
             currentPhase = BossPhase.Final;
             isFinalPattern = true;
             finalPatternTimer = 0f;
+            lastFinalPatternAttack = 0f;
             isInvincible = false;
             isPerformingPattern = false;
             // The handle is cleared by hand because this coroutine is about to end.
@@ -1277,6 +1278,7 @@ namespace _01.Scripts
             currentHealth = phase1MaxHealth;
             if (bossHealthBar != null)
             {
+                bossHealthBar.gameObject.SetActive(true);
                 bossHealthBar.SetHealth(currentHealth, phase1MaxHealth);
             }
             isDead = false;

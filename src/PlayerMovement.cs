@@ -387,7 +387,7 @@ public class PlayerMovement : MonoBehaviour
         {
             useDefaultUI = false;
             if (cooldownFillImage == null)
-                cooldownFillImage = cooldownUIPanel.GetComponentInChildren<UnityEngine.UI.Image>();
+                cooldownFillImage = Array.Find(cooldownUIPanel.GetComponentsInChildren<UnityEngine.UI.Image>(), image => image.gameObject != cooldownUIPanel);
             if (cooldownText == null)
                 cooldownText = cooldownUIPanel.GetComponentInChildren<TMPro.TextMeshProUGUI>();
             Debug.Log("사용자 정의 쿨타임 UI를 사용합니다.");
@@ -458,7 +458,7 @@ public class PlayerMovement : MonoBehaviour
 
         cooldownText = textGO.AddComponent<TMPro.TextMeshProUGUI>();
         cooldownText.text = "";
-        cooldownText.font = Resources.GetBuiltinResource<TMPro.TMP_FontAsset>("LegacyRuntime.ttf");
+        cooldownText.font = TMPro.TMP_FontAsset.CreateFontAsset(Resources.GetBuiltinResource<Font>("LegacyRuntime.ttf"));
         cooldownText.fontSize = cooldownTextSize;
         cooldownText.color = Color.white;
         cooldownText.alignment = TMPro.TextAlignmentOptions.Center;
@@ -495,13 +495,15 @@ public class PlayerMovement : MonoBehaviour
     /// </summary>
     public void SetCooldownUI(GameObject uiPanel, UnityEngine.UI.Image fillImage = null, TMPro.TextMeshProUGUI text = null)
     {
+        if (useDefaultUI && cooldownUIPanel != null)
+            Destroy(cooldownUIPanel);
         cooldownUIPanel = uiPanel;
         cooldownFillImage = fillImage;
         cooldownText = text;
         useDefaultUI = false;
         
         if (cooldownFillImage == null && cooldownUIPanel != null)
-            cooldownFillImage = cooldownUIPanel.GetComponentInChildren<UnityEngine.UI.Image>();
+            cooldownFillImage = Array.Find(cooldownUIPanel.GetComponentsInChildren<UnityEngine.UI.Image>(), image => image.gameObject != cooldownUIPanel);
         if (cooldownText == null && cooldownUIPanel != null)
             cooldownText = cooldownUIPanel.GetComponentInChildren<TMPro.TextMeshProUGUI>();
             

@@ -101,6 +101,17 @@ namespace UnityEngine
             return default;
         }
 
+        /// <summary>This object's components of the type, then its children's, depth first.</summary>
+        public T[] GetComponentsInChildren<T>()
+        {
+            var found = new List<T>();
+            foreach (Component c in components)
+                if (c is T match) found.Add(match);
+            foreach (Transform child in transform.children)
+                found.AddRange(child.gameObject.GetComponentsInChildren<T>());
+            return found.ToArray();
+        }
+
         public bool TryGetComponent<T>(out T component)
         {
             component = GetComponent<T>();

@@ -309,6 +309,8 @@ namespace UnityEngine
         public static void DrawWireSphere(Vector3 center, float radius) { }
     }
 
+    public class Font : Object { }
+
     public static class Resources
     {
         public static T GetBuiltinResource<T>(string path) where T : Object

@@ -137,7 +137,11 @@ namespace TMPro
 {
     public enum TextAlignmentOptions { TopLeft, Top, TopRight, Left, Center, Right, BottomLeft, Bottom, BottomRight }
 
-    public class TMP_FontAsset : UnityEngine.ScriptableObject { }
+    public class TMP_FontAsset : UnityEngine.ScriptableObject
+    {
+        /// <summary>A font asset over the given font; no glyphs are made, as nothing is drawn.</summary>
+        public static TMP_FontAsset CreateFontAsset(UnityEngine.Font font) => new TMP_FontAsset { name = font.name };
+    }
 
     public class TextMeshProUGUI : UnityEngine.UI.Graphic
     {

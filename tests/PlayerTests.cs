@@ -99,6 +99,18 @@ public class PlayerTests : StageTest
         RunUntil(() => Body(player).linearVelocity.y == 0f, 10f);
         Run(0.1f);
         Assert.Equal(normal, Sprite(player).color);
+
+        // A panel of the caller's with its own background image: the fill is the child's image.
+        GameObject custom = new GameObject("Custom Cooldown");
+        Image background = custom.AddComponent<Image>();
+        Image fill = Stage.Child(custom, "Custom Fill", Vector3.zero).gameObject.AddComponent<Image>();
+        player.GetComponent<PlayerMovement>().SetCooldownUI(custom);
+        StandIn.Press(KeyCode.LeftShift);
+        StandIn.Step(0.02f);
+        StandIn.Release(KeyCode.LeftShift);
+        Run(1.5f);
+        Assert.Equal(0.5f, fill.fillAmount, 1);
+        Assert.Equal(1f, background.fillAmount);
     }
 
     [Fact]
@@ -177,6 +189,7 @@ public class PlayerTests : StageTest
         player.TakeDamage(9);
         Assert.Equal("0%", Stage.HealthText.text);
         Run(1f);
+        player.TakeDamage(1);
         Assert.Equal(0.2f, Time.timeScale);
         Assert.True(blackScreen.gameObject.activeSelf);
         Assert.InRange(blackScreen.color.a, 0.4f, 0.6f);

@@ -26,6 +26,7 @@ namespace _01.Scripts
         [SerializeField] private float waitAfterBlack = 0.5f;
 
         private bossManager bossManager;
+        private bool isDead;
 
         private void Start()
         {
@@ -46,15 +47,17 @@ namespace _01.Scripts
         /// </summary>
         public void TakePlayerDamage(int damage)
         {
-            // Only this overload leaves the health bar untouched, so the bar can lag behind
-            // currentHealth after a hit taken here.
             currentHealth -= damage;
             // The clamp keeps health in 0..maxHealth, so a negative damage heals and never pushes
             // health above the max.
             currentHealth = Mathf.Clamp(currentHealth, 0, maxHealth);
 
-            // Each hit at zero health calls Die again, which can start a second death coroutine
-            // while the first is still fading.
+            if (playerHealthBar != null)
+            {
+                playerHealthBar.SetHealth(currentHealth, maxHealth);
+            }
+
+            // Die ignores hits after the first death, so only one death coroutine runs.
             if (currentHealth <= 0)
             {
                 Die();
@@ -100,6 +103,8 @@ namespace _01.Scripts
         /// </summary>
         private void Die()
         {
+            if (isDead) return;
+            isDead = true;
             // Runs as a coroutine so the fade and the wait happen over several frames before the
             // scene reloads.
             StartCoroutine(DieEffectCoroutine());

@@ -86,6 +86,12 @@ public class BossTests : StageTest
         boss.ResetBoss();
         Assert.True(boss.gameObject.activeSelf);
         Assert.Equal(2f, BarWidth, 3);
+
+        // Without a dialog template the defeat is announced at once.
+        StandIn.SetField(boss, "dialogTextPrefab", null);
+        boss.TakeDamage(100f);
+        Assert.Equal(2, defeated);
+        Assert.False(boss.gameObject.activeSelf);
     }
 
     [Fact]
@@ -94,6 +100,8 @@ public class BossTests : StageTest
         Arena();
         NewPlayer(new Vector3(0f, -5f, 0f), 1000);
         Mang2 boss = Boss<Mang2>(new Vector3(0f, -5f, 0f));
+        // An assigned template without a Rigidbody2D: each shot gets one, and then its speed.
+        StandIn.SetField(boss, "projectilePrefab", StandIn.MarkPrefab(new GameObject("BossProjectile")));
         StandIn.Step(0.02f);
         Assert.True(Says(boss.startDialog));
         boss.TakeDamage(50f);
@@ -105,13 +113,13 @@ public class BossTests : StageTest
         Assert.Equal(1000f - 4 * 20f, Health);
         Run(3f);
         Assert.Contains(UnityEngine.Object.FindObjectsByType<PurinProjectile>(FindObjectsInactive.Exclude, FindObjectsSortMode.None),
-            p => p.transform.position.y > boss.transform.position.y + 5f);
+            p => p.transform.position.y > boss.transform.position.y + 5f && p.GetComponent<Rigidbody2D>().linearVelocity.y < 0f);
 
         boss.SetDeathDialog("custom farewell");
         boss.TakeDamage(100f);
         StandIn.Step(0.02f);
         Assert.True(Says("custom farewell"));
-        Assert.Equal(0, CountActive("BossProjectile(Clone)"));
+        Assert.False(RunUntil(() => CountActive("BossProjectile(Clone)") > 0, 2f), "the rain stops with the boss");
         AssertDefeatedAfterFarewell(boss);
     }
 
@@ -133,10 +141,25 @@ public class BossTests : StageTest
         Assert.NotNull(Named("RinrinLaser").GetComponent<LaserDamage>());
         Assert.True(RunUntil(() => Health < 1000f, 3f), "the laser hits the player");
 
-        boss.TakeDamage(1000f);
-        Assert.True(RunUntil(() => Says(boss.deathDialog), 5f));
+        // Killed in the air of a jump attack, and again between patterns: only the final barrage's
+        // three rings of 16 follow, no regular pattern.
+        GameObject[] Shots() => Array.FindAll(UnityEngine.Object.FindObjectsByType<GameObject>(FindObjectsInactive.Exclude, FindObjectsSortMode.None), o => o.name == "RinrinProjectile(Clone)");
+        int BarrageShots()
+        {
+            var earlier = new HashSet<GameObject>(Shots());
+            var shots = new HashSet<GameObject>();
+            boss.TakeDamage(1000f);
+            Assert.True(RunUntil(() => { shots.UnionWith(Shots()); return Says(boss.deathDialog); }, 5f));
+            shots.ExceptWith(earlier);
+            return shots.Count;
+        }
+        Assert.True(RunUntil(() => boss.transform.position.y > 0f, 10f));
+        Assert.Equal(48, BarrageShots());
         Assert.Equal(0, CountActive("RinrinProjectile(Clone)"));
         AssertDefeatedAfterFarewell(boss);
+        boss.ResetBoss();
+        Run(6f);
+        Assert.Equal(48, BarrageShots());
     }
 
     [Fact]
@@ -184,9 +207,11 @@ public class BossTests : StageTest
         }, 40f);
         Assert.Equal(3, seen.Count);
 
+        Assert.True(RunUntil(() => CountActive("PurinProjectile(Clone)") > 0, 10f));
         boss.TakeDamage(1000f);
         StandIn.Step(0.02f);
         Assert.True(Says("bye"));
+        Assert.False(RunUntil(() => CountActive("PurinProjectile(Clone)") > 0, 2f), "the patterns stop with the boss");
         AssertDefeatedAfterFarewell(boss);
     }
 
@@ -220,6 +245,10 @@ public class BossTests : StageTest
         boss.TakeDamage(700f);
         StandIn.Step(0.02f);
         Assert.True(Says("그런 실력으로 취업을 할려고?"));
+        // A reset in the middle of the transition leaves the next one free to start.
+        boss.ResetBoss();
+        Run(2.1f);
+        boss.TakeDamage(700f);
         boss.TakeDamage(5000f);
         Run(2.6f);
         Assert.Equal(2f, BarWidth, 3);
@@ -305,6 +334,11 @@ public class BossTests : StageTest
         // A second final phase fires its rings of 24 shots again.
         Assert.True(Kill(boss, 60f, () => Named("NoiseOverlay").GetComponent<SpriteRenderer>().color.a > 0f));
         Assert.True(RunUntil(() => CountActive(shot) >= 24, 3f));
+        // A reset in the final phase puts the camera and the overlay back, and a later final phase starts again.
+        Call(boss, "ResetBoss");
+        Assert.Equal(8f, Camera.main.orthographicSize);
+        Assert.Equal(0f, Named("NoiseOverlay").GetComponent<SpriteRenderer>().color.a);
+        Assert.True(Kill(boss, 60f, () => Named("NoiseOverlay").GetComponent<SpriteRenderer>().color.a > 0f));
     }
 
     [Fact]

@@ -112,15 +112,14 @@ namespace _01.Scripts
                     textComponent.text = deathDialog;
                 }
                 
-                // onBossDefeated fires only when both the prefab and canvas exist, after the
-                // farewell delay; without them the boss deactivates at once and the event never
-                // fires.
+                // Without the prefab or canvas there is no farewell delay, and the event fires at
+                // once.
                 yield return new WaitForSeconds(dialogDuration);
-                
-                onBossDefeated?.Invoke();
                 
                 Destroy(dialogObj);
             }
+            
+            onBossDefeated?.Invoke();
             
             if (bossManager != null)
             {

@@ -100,6 +100,7 @@ namespace _01.Scripts
         private float lastFinalPatternAttack = 0f;
         private Coroutine reversePatternCoroutine = null;
         private bool isReverseActive = false;
+        private GameObject reverseDialogObj;
 
         // === 셰이더 프로퍼티 ID: Color1, EmissionColor ===
         private static readonly int Color1 = Shader.PropertyToID("_Color");
@@ -113,8 +114,8 @@ namespace _01.Scripts
         {
             EnsureProjectilePrefab();
             Initialize();
-            // If the shader is not found, laserMaterial stays null and TrackingLaserPattern keeps
-            // the LineRenderer's default material.
+            // If the shader is not found, laserMaterial stays null and the tracking and single
+            // lasers keep the LineRenderer's default material.
             Shader shader = Shader.Find("Sprites/Default");
             if (shader != null)
             {
@@ -697,7 +698,7 @@ namespace _01.Scripts
             line.startWidth = 0.25f; // 메인 프리팹과 동일하게
             line.endWidth = 0.25f;
             line.positionCount = 2;
-            line.material = new Material(Shader.Find("Sprites/Default"));
+            if (laserMaterial != null) line.material = laserMaterial;
             line.startColor = Color.cyan;
             line.endColor = Color.cyan;
             laserObj.transform.SetParent(transform);
@@ -948,6 +949,8 @@ namespace _01.Scripts
             if (reversePatternCoroutine != null)
             {
                 StopCoroutine(reversePatternCoroutine);
+                // The stopped routine can no longer remove its own line.
+                if (reverseDialogObj != null) Destroy(reverseDialogObj);
             }
             reversePatternCoroutine = StartCoroutine(ReversePatternRoutine());
         }
@@ -960,6 +963,7 @@ namespace _01.Scripts
             if (dialogTextPrefab != null && dialogCanvas != null)
             {
                 GameObject dialogObj = Instantiate(dialogTextPrefab, dialogCanvas.transform);
+                reverseDialogObj = dialogObj;
                 dialogObj.transform.position = transform.position + Vector3.up * 2f;
                 TextMeshProUGUI dialogText = dialogObj.GetComponent<TextMeshProUGUI>();
                 if (dialogText != null)
@@ -1184,13 +1188,13 @@ namespace _01.Scripts
             GameObject[] bullets = GameObject.FindGameObjectsWithTag("BossProjectile");
             foreach (var b in bullets) Destroy(b);
             // 레이저, 중앙 원형 탄막, 장판, 폭발, 경고 등 파괴
-            // 씬 내 모든 GameObject 순회 (비활성화 포함)
-            foreach (GameObject go in Object.FindObjectsByType<GameObject>(FindObjectsInactive.Include, FindObjectsSortMode.None))
+            // Active objects only, so the inactive templates (projectile, laser, explosion) stay.
+            foreach (GameObject go in Object.FindObjectsByType<GameObject>(FindObjectsInactive.Exclude, FindObjectsSortMode.None))
             {
                 if (go == null) continue;
                 // 레이저, 탄막, 장판, 폭발, 경고, 투사체 프리팹명/컴포넌트 기반
                 string name = go.name;
-                // The match uses substrings of object names, so any scene object whose name
+                // The match uses substrings of object names, so any active object whose name
                 // contains one of these words is destroyed too, whether or not it belongs to the
                 // boss.
                 if (name.Contains("Laser") || name.Contains("BigBall") || name.Contains("TrapZone") || name.Contains("Explosion") || name.Contains("Warning") || name.Contains("Projectile") || name.Contains("GondrTrackingLaser") || name.Contains("GondrSingleLaser"))
@@ -1223,8 +1227,8 @@ namespace _01.Scripts
         {
             if (projectilePrefab == null)
             {
-                // The name and tag are both "BossProjectile", so ClearAllAttackObjects finds it by
-                // both and removes the template as well.
+                // The name and tag are both "BossProjectile", but ClearAllAttackObjects takes
+                // active objects only, so the inactive template stays.
                 projectilePrefab = new GameObject("BossProjectile");
                 var renderer = projectilePrefab.AddComponent<SpriteRenderer>();
                 renderer.color = Color.red;
@@ -1288,11 +1292,18 @@ namespace _01.Scripts
             originalPosition = spawnPosition;
             transform.position = spawnPosition;
             currentPhase = BossPhase.Phase1;
-            // The death sweep destroys the fallback templates too (their names hold "Projectile",
-            // "Laser" and "Explosion").
-            EnsureProjectilePrefab();
-            if (laserPrefab == null) laserPrefab = CreatePolishedLaserPrefab();
-            if (explosionPrefab == null) explosionPrefab = CreateRedExplosionPrefab();
+            // A transition or final phase stopped above must not block the next one.
+            phaseCoroutine = null;
+            isFinalPattern = false;
+            if (isFinalZooming && mainCamera != null)
+            {
+                mainCamera.orthographicSize = originalCameraSize;
+                isFinalZooming = false;
+            }
+            if (noiseOverlayRenderer != null)
+            {
+                noiseOverlayRenderer.color = new Color(1, 1, 1, 0f);
+            }
             isInvincible = false;
             // Patterns stay off until StartDialogRoutine finishes and turns them back on.
             isPatternActive = false;

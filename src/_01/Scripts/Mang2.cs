@@ -76,6 +76,8 @@ namespace _01.Scripts
         /// opening dialog the boss takes no damage and does not attack.
         /// </summary>
         private bool isPatternActive;
+        /// <summary>The intro or death line on screen, which ResetBoss removes if it stops the routine mid-wait.</summary>
+        private GameObject shownDialog;
 
         private void Start()
         {
@@ -97,6 +99,7 @@ namespace _01.Scripts
                 // dialogCanvas must be non-null here. InitializeDialog, which runs earlier in
                 // Start, creates one if none is assigned.
                 GameObject dialogObj = Instantiate(dialogTextPrefab, dialogCanvas.transform);
+                shownDialog = dialogObj;
                 dialogObj.transform.position = transform.position + Vector3.up * 2;
 
                 TextMeshProUGUI tmpText = dialogObj.GetComponent<TextMeshProUGUI>();
@@ -269,6 +272,9 @@ namespace _01.Scripts
                     Quaternion.identity
                 );
 
+                // SetupProjectile로 정규화된 투사체 설정 (Collider, Tag, Script 보장)
+                SetupProjectile(projectile);
+
                 Rigidbody2D rb = projectile.GetComponent<Rigidbody2D>();
                 if (rb != null)
                 {
@@ -276,9 +282,6 @@ namespace _01.Scripts
                     // vector from insideUnitCircle yields a projectile with no velocity.
                     rb.linearVelocity = randomDir * 10f;
                 }
-
-                // SetupProjectile로 정규화된 투사체 설정 (Collider, Tag, Script 보장)
-                SetupProjectile(projectile);
 
                 // 데미지 설정
                 PurinProjectile bp = projectile.GetComponent<PurinProjectile>();
@@ -362,15 +365,15 @@ namespace _01.Scripts
                         Quaternion.identity
                     );
 
+                    // 정규화된 설정 (Collider 추가 등)
+                    SetupProjectile(projectile);
+
                     Rigidbody2D rb = projectile.GetComponent<Rigidbody2D>();
                     if (rb != null)
                     {
                         // 아래로 떨어지되 약간의 랜덤 방향성 부여
                         rb.linearVelocity = Vector2.down * 8f + Vector2.right * Random.Range(-2f, 2f);
                     }
-
-                    // 정규화된 설정 (Collider 추가 등)
-                    SetupProjectile(projectile);
 
                     PurinProjectile bp = projectile.GetComponent<PurinProjectile>();
                     if (bp != null) bp.SetDamage(attackDamage);
@@ -424,6 +427,8 @@ namespace _01.Scripts
             // A hit can drive health below zero. The bar is given the negative value unchanged.
             if (currentHealth <= 0)
             {
+                // The running pattern stops here, so it cannot spawn or dash after Die's sweep.
+                StopAllCoroutines();
                 StartCoroutine(Die());
             }
         }
@@ -434,8 +439,7 @@ namespace _01.Scripts
         private IEnumerator Die()
         {
             isDead = true;
-            // This alone does not stop a running pattern coroutine, and one may keep spawning
-            // until it ends.
+            // TakeDamage has already stopped the running pattern coroutine.
             isPerformingPattern = false;
 
             // --- 1. 보스 공격 흔적 모두 제거 ---
@@ -448,8 +452,8 @@ namespace _01.Scripts
             }
 
             // 1-2. 보스가 설치한 장판 제거(레이저, 구슬, 경고 등)
-            // 이름으로 식별
-            GameObject[] allObjects = FindObjectsByType<GameObject>(FindObjectsInactive.Include, FindObjectsSortMode.None);
+            // 이름으로 식별. Active objects only, so the inactive projectile template survives.
+            GameObject[] allObjects = FindObjectsByType<GameObject>(FindObjectsInactive.Exclude, FindObjectsSortMode.None);
             foreach (var obj in allObjects)
             {
                 string nameLower = obj.name;
@@ -468,6 +472,7 @@ namespace _01.Scripts
                 transform.position = originalPosition;
 
                 GameObject dialogObj = Instantiate(dialogTextPrefab, dialogCanvas.transform);
+                shownDialog = dialogObj;
                 dialogObj.transform.position = transform.position + Vector3.up * 2;
 
                 TextMeshProUGUI tmpText = dialogObj.GetComponent<TextMeshProUGUI>();
@@ -564,6 +569,7 @@ namespace _01.Scripts
         {
             // 모든 코루틴 중지
             StopAllCoroutines();
+            if (shownDialog != null) Destroy(shownDialog);
 
             currentHealth = maxHealth;
             if (bossHealthBar != null)
@@ -585,9 +591,6 @@ namespace _01.Scripts
             {
                 Destroy(proj);
             }
-
-            // The death sweep destroys the fallback template too (its name holds "Projectile").
-            EnsureProjectilePrefab();
 
             isInvincible = false;
             // The boss stays passive until StartDialogRoutine finishes the intro again.

@@ -80,9 +80,9 @@ namespace _01.Scripts
         /// </summary>
         private void EnsureProjectilePrefab()
         {
-            // A prefab built here is a deactivated scene object, not an asset. It also matches the
-            // "BossProjectile" tag and the name checks in Die, so a fallback built here is
-            // destroyed there along with live shots.
+            // A prefab built here is a deactivated scene object, not an asset. It matches the
+            // "BossProjectile" tag and the name checks in Die, but stays, as those sweeps take
+            // active objects only.
             if (projectilePrefab == null)
             {
                 projectilePrefab = new GameObject("PurinProjectile");
@@ -292,6 +292,8 @@ namespace _01.Scripts
 
             if (currentHealth <= 0 && !isDead)
             {
+                // The running pattern stops here, so it cannot spawn during the death line.
+                StopAllCoroutines();
                 StartCoroutine(Die());
             }
         }
@@ -636,10 +638,10 @@ namespace _01.Scripts
                 {
                     Destroy(proj);
                 }
-                // Scans every object, including inactive ones, and matches names by substring. Any
-                // scene object whose name contains one of these words is destroyed too, whoever
-                // owns it.
-                var allObjs = Object.FindObjectsByType<GameObject>(FindObjectsInactive.Include, FindObjectsSortMode.None);
+                // Scans the active objects, so the inactive templates stay, and matches names by
+                // substring. Any active object whose name contains one of these words is destroyed
+                // too, whoever owns it.
+                var allObjs = Object.FindObjectsByType<GameObject>(FindObjectsInactive.Exclude, FindObjectsSortMode.None);
                 foreach (var obj in allObjs)
                 {
                     string name = obj.name;
@@ -662,7 +664,7 @@ namespace _01.Scripts
                 {
                     Destroy(proj);
                 }
-                var allObjs = Object.FindObjectsByType<GameObject>(FindObjectsInactive.Include, FindObjectsSortMode.None);
+                var allObjs = Object.FindObjectsByType<GameObject>(FindObjectsInactive.Exclude, FindObjectsSortMode.None);
                 foreach (var obj in allObjs)
                 {
                     string name = obj.name;
@@ -716,9 +718,6 @@ namespace _01.Scripts
             lastPatternTime = 0f;
             transform.position = originalPosition;
             PickNewMoveTarget();
-            // The death sweep destroys the fallback templates too (PurinProjectile, PurinBigBall).
-            EnsureProjectilePrefab();
-            EnsureBigBallPrefab();
             gameObject.SetActive(true);
             StartCoroutine(StartDialogRoutine());
         }

@@ -25,7 +25,7 @@ namespace _01.Scripts
         void Start()
         {
             // 일정 시간 후 자동 파괴
-            Destroy(gameObject, 10f);
+            Destroy(gameObject, lifeTime);
         }
         
         void Update()

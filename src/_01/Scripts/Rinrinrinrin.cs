@@ -455,6 +455,8 @@ namespace _01.Scripts
             // 체력이 0 이하가 되고 아직 마지막 공격을 하지 않았다면, 마지막 특수 공격 실행
             if (currentHealth <= 0 && !isFinalAttack)
             {
+                // The running pattern stops here, so only the final barrage runs.
+                StopAllCoroutines();
                 StartCoroutine(FinalAttackAndDie());
             }
         }
@@ -462,6 +464,8 @@ namespace _01.Scripts
         private IEnumerator FinalAttackAndDie()
         {
             isFinalAttack = true;
+            // Update schedules no regular pattern and no movement during the final barrage.
+            isPatternActive = false;
 
             // 마지막으로 강력한 공격 실행
             float speedMultiplier = GetSpeedMultiplier();
@@ -547,9 +551,9 @@ namespace _01.Scripts
             GameObject[] bossProjectiles = GameObject.FindGameObjectsWithTag("BossProjectile");
             foreach (GameObject proj in bossProjectiles) Destroy(proj);
 
-            // Inactive objects are included. Anything whose name contains one of these words is
-            // destroyed, whatever its owner.
-            GameObject[] allObjects = FindObjectsByType<GameObject>(FindObjectsInactive.Include, FindObjectsSortMode.None);
+            // Inactive objects, such as the projectile template, are left. Any active object whose
+            // name contains one of these words is destroyed, whatever its owner.
+            GameObject[] allObjects = FindObjectsByType<GameObject>(FindObjectsInactive.Exclude, FindObjectsSortMode.None);
             foreach (GameObject obj in allObjects)
             {
                 string name = obj.name;
@@ -615,8 +619,6 @@ namespace _01.Scripts
 
             // 대사 초기화
             InitializeDialog();
-            // The death sweep destroys the fallback template too (its name holds "Projectile").
-            EnsureProjectilePrefab();
 
             // 보스 등장 대사 출력 코루틴 실행
             isInvincible = false;

@@ -91,14 +91,8 @@ namespace UnityEngine
 
         public T GetComponentInChildren<T>()
         {
-            T found = GetComponent<T>();
-            if (found != null) return found;
-            foreach (Transform child in transform.children)
-            {
-                found = child.gameObject.GetComponentInChildren<T>();
-                if (found != null) return found;
-            }
-            return default;
+            T[] found = GetComponentsInChildren<T>();
+            return found.Length > 0 ? found[0] : default;
         }
 
         /// <summary>This object's components of the type, then its children's, depth first.</summary>

@@ -143,13 +143,12 @@ public class BossTests : StageTest
 
         // Killed in the air of a jump attack, and again between patterns: only the final barrage's
         // three rings of 16 follow, no regular pattern.
-        GameObject[] Shots() => Array.FindAll(UnityEngine.Object.FindObjectsByType<GameObject>(FindObjectsInactive.Exclude, FindObjectsSortMode.None), o => o.name == "RinrinProjectile(Clone)");
         int BarrageShots()
         {
-            var earlier = new HashSet<GameObject>(Shots());
+            var earlier = new HashSet<GameObject>(Active("RinrinProjectile(Clone)"));
             var shots = new HashSet<GameObject>();
             boss.TakeDamage(1000f);
-            Assert.True(RunUntil(() => { shots.UnionWith(Shots()); return Says(boss.deathDialog); }, 5f));
+            Assert.True(RunUntil(() => { shots.UnionWith(Active("RinrinProjectile(Clone)")); return Says(boss.deathDialog); }, 5f));
             shots.ExceptWith(earlier);
             return shots.Count;
         }
@@ -300,7 +299,7 @@ public class BossTests : StageTest
         MonoBehaviour boss = AddBoss(bossName, new Vector3(0f, -5f, 0f));
         if (boss is Purin) StandIn.SetField(boss, "moveSpeed", 0f);
         Assert.True(RunUntil(() => CountActive(shot) > 0, 40f));
-        GameObject projectile = Array.Find(UnityEngine.Object.FindObjectsByType<GameObject>(FindObjectsInactive.Exclude, FindObjectsSortMode.None), o => o.name == shot);
+        GameObject projectile = Active(shot)[0];
         Vector3 start = projectile.transform.position;
         StandIn.Step(0.02f);
         Assert.NotEqual(start, projectile.transform.position);

@@ -53,8 +53,10 @@ public abstract class StageTest : IDisposable
     protected static GameObject Named(string name) =>
         Array.Find(UnityEngine.Object.FindObjectsByType<GameObject>(FindObjectsInactive.Include, FindObjectsSortMode.None), o => o.name == name);
 
-    protected static int CountActive(string name) =>
-        Array.FindAll(UnityEngine.Object.FindObjectsByType<GameObject>(FindObjectsInactive.Exclude, FindObjectsSortMode.None), o => o.name == name).Length;
+    protected static GameObject[] Active(string name) =>
+        Array.FindAll(UnityEngine.Object.FindObjectsByType<GameObject>(FindObjectsInactive.Exclude, FindObjectsSortMode.None), o => o.name == name);
+
+    protected static int CountActive(string name) => Active(name).Length;
 
     /// <summary>Whether a dialog shows the line (a copy of the dialog template, which holds a line of its own).</summary>
     protected static bool Says(string line) =>

@@ -102,8 +102,8 @@ namespace _01.Scripts
         private bool isReverseActive = false;
         private GameObject reverseDialogObj;
 
-        // === 셰이더 프로퍼티 ID: Color1, EmissionColor ===
-        private static readonly int Color1 = Shader.PropertyToID("_Color");
+        // === 셰이더 프로퍼티 ID: MainColor, EmissionColor ===
+        private static readonly int MainColor = Shader.PropertyToID("_Color");
         private static readonly int EmissionColor = Shader.PropertyToID("_EmissionColor");
 
         /// <summary>
@@ -221,7 +221,7 @@ namespace _01.Scripts
             line.startWidth = 0.25f;
             line.endWidth = 0.25f;
             line.material = new Material(Shader.Find("Sprites/Default"));
-            line.material.SetColor(Color1, new Color(0.2f, 1f, 1f, 0.8f)); // Neon cyan
+            line.material.SetColor(MainColor, new Color(0.2f, 1f, 1f, 0.8f)); // Neon cyan
             line.startColor = new Color(0.2f, 1f, 1f, 0.8f);
             line.endColor = new Color(0.2f, 1f, 1f, 0.8f);
             

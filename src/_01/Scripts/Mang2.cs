@@ -456,10 +456,10 @@ namespace _01.Scripts
             GameObject[] allObjects = FindObjectsByType<GameObject>(FindObjectsInactive.Exclude, FindObjectsSortMode.None);
             foreach (var obj in allObjects)
             {
-                string nameLower = obj.name;
-                if (nameLower.Contains("Laser") || nameLower.Contains("BigBall") || 
-                    nameLower.Contains("TrapZone") || nameLower.Contains("Explosion") ||
-                    nameLower.Contains("Warning") || nameLower.Contains("Projectile")) 
+                string name = obj.name;
+                if (name.Contains("Laser") || name.Contains("BigBall") || 
+                    name.Contains("TrapZone") || name.Contains("Explosion") ||
+                    name.Contains("Warning") || name.Contains("Projectile")) 
                 {
                     Destroy(obj);
                 }

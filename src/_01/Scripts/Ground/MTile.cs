@@ -9,10 +9,10 @@ namespace _01.Scripts.Ground
     {
         public float followHeight;//마우스 y값에서 떨어질 높이
         public float speed = 2f;  //마우스를 따라갈 이동속도 설정
-        Camera camera1;  //카메라 월드좌표로 변환
+        Camera mainCamera;  //카메라 월드좌표로 변환
         void Start()
         {
-            camera1 = Camera.main;
+            mainCamera = Camera.main;
         }
 
         // Update is called once per frame
@@ -21,7 +21,7 @@ namespace _01.Scripts.Ground
             if (Camera.main != null)
             {
                 // 마우스 월드 좌표
-                Vector3 mouseWorldPos = camera1.ScreenToWorldPoint(Input.mousePosition);
+                Vector3 mouseWorldPos = mainCamera.ScreenToWorldPoint(Input.mousePosition);
                 // Flattening to z = 0 keeps the tile on the 2D plane instead of at the camera's
                 // depth.
                 mouseWorldPos.z = 0f;

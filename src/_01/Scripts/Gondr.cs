@@ -610,7 +610,6 @@ namespace _01.Scripts
                 case 13: yield return StartCoroutine(ControlReversePattern()); break;
             }
         }
-        // 신창작 패턴 2개 (예시 구현)
         private IEnumerator SplitProjectilePattern()
         {
             int count = 5;
@@ -686,7 +685,6 @@ namespace _01.Scripts
             }
             if (laserObj != null) Destroy(laserObj);
         }
-        // 단일보스 추가 패턴 2개 (FanShot, HomingShot, SummonMinion, SingleLaser, AreaExplosion, ...)
         // 단일 레이저 패턴: 데미지 3 (슈퍼 5), 섬뜩한 파란 레이저
         private IEnumerator SingleLaserPattern(bool powerup, bool super)
         {
@@ -733,7 +731,6 @@ namespace _01.Scripts
             }
             if (laserObj != null) Destroy(laserObj);
         }
-        // 단일보스 추가 패턴 2개
         // Phase2 패턴: 빠른 필드제어, 데미지 4, 원형 범위
         private IEnumerator FieldTrapPattern()
         {
@@ -809,7 +806,6 @@ namespace _01.Scripts
             }
             Destroy(warn);
         }
-        // Phase3 추가 패턴 4개
         private IEnumerator RotatingBulletHellPattern()
         {
             int bulletCount = 18;

@@ -229,7 +229,7 @@ namespace _01.Scripts
             }
         }
 
-        #region Pattern 1: Non-Target Projectiles (개별 작업자 1)
+        #region Pattern 1: Non-Target Projectiles
 
         private IEnumerator PerformPattern(int patternIndex)
         {
@@ -294,7 +294,7 @@ namespace _01.Scripts
         }
         #endregion
 
-        #region Pattern 2: Dash Target Attack (개별 작업자 2)
+        #region Pattern 2: Dash Target Attack
 
         private IEnumerator DashAttack()
         {
@@ -337,7 +337,7 @@ namespace _01.Scripts
         }
         #endregion
 
-        #region Pattern 3: Projectile Rain (개별 작업자 3)
+        #region Pattern 3: Projectile Rain
 
         private IEnumerator ProjectileRain()
         {

@@ -472,16 +472,15 @@ public class PlayerMovement : MonoBehaviour
         {
             cooldownUIPanel.SetActive(true);
             
-            float timeRemaining = cooldownTimer;
             // The fill grows from 0 to 1 as the timer runs down; with a 3 s cooldown and 1.2 s
             // left, the progress is 0.6 and the text shows 2.
-            float cooldownProgress = 1f - (timeRemaining / cooldownDuration);
+            float cooldownProgress = 1f - (cooldownTimer / cooldownDuration);
             
             if (cooldownFillImage != null)
                 cooldownFillImage.fillAmount = cooldownProgress;
                 
             if (cooldownText != null)
-                cooldownText.text = Mathf.Ceil(timeRemaining).ToString();
+                cooldownText.text = Mathf.Ceil(cooldownTimer).ToString();
         }
         else
         {

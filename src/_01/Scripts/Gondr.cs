@@ -184,8 +184,7 @@ namespace _01.Scripts
             }
             noiseTex.Apply();
             // 픽셀 하나가 100/10 = 10 유니트가 되도록 PPU를 10으로 설정
-            Sprite noiseSprite = Sprite.Create(noiseTex, new Rect(0, 0, texSize, texSize), new Vector2(0.5f, 0.5f), 10f);
-            return noiseSprite;
+            return Sprite.Create(noiseTex, new Rect(0, 0, texSize, texSize), new Vector2(0.5f, 0.5f), 10f);
         }
         
 
@@ -488,14 +487,11 @@ namespace _01.Scripts
             if (mainCamera != null)
             {
                 isFinalZooming = true;
-                float startSize = originalCameraSize;
-                float endSize = finalPatternZoomMin;
                 // The zoom swings back and forth instead of moving one way. With t between 0 and
                 // 1, the size moves between finalPatternZoomMin and the original size, one full
                 // cycle every 2π/1.5, about 4.2 seconds.
                 float t = Mathf.Sin(finalPatternTimer * 1.5f) * 0.5f + 0.5f;
-                float zoom = Mathf.Lerp(endSize, startSize, t);
-                mainCamera.orthographicSize = zoom;
+                mainCamera.orthographicSize = Mathf.Lerp(finalPatternZoomMin, originalCameraSize, t);
             }
             // 노이즈 오버레이
             if (noiseOverlayRenderer != null)
@@ -922,10 +918,9 @@ namespace _01.Scripts
                 Destroy(dialogObj);
             }
             // 플레이어 좌우 반전
-            var player = targetPlayer;
-            if (player != null)
+            if (targetPlayer != null)
             {
-                if (player.TryGetComponent<PlayerMovement>(out var movement) && movement != null)
+                if (targetPlayer.TryGetComponent<PlayerMovement>(out var movement) && movement != null)
                 {
                     // Movement is reversed for 15 seconds, and the coroutine also waits 15
                     // seconds. Because the cooldown ignores this wait, other patterns keep
@@ -970,10 +965,9 @@ namespace _01.Scripts
                 Destroy(dialogObj);
             }
             // 플레이어 좌우 반전
-            var player = targetPlayer;
-            if (player != null)
+            if (targetPlayer != null)
             {
-                if (player.TryGetComponent<PlayerMovement>(out var movement) && movement != null)
+                if (targetPlayer.TryGetComponent<PlayerMovement>(out var movement) && movement != null)
                 {
                     movement.SetReverseControl(20f);
                 }

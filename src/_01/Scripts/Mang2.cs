@@ -304,7 +304,7 @@ namespace _01.Scripts
             // The target is captured once, so the dash does not track a player who moves during
             // it.
             Vector2 targetPos = targetPlayer.transform.position;
-            Vector2 direction = ((Vector2)targetPos - (Vector2)transform.position).normalized;
+            Vector2 direction = (targetPos - (Vector2)transform.position).normalized;
 
             // 대시 실행
             float dashTime = 0.5f;

@@ -135,7 +135,7 @@ public class PlayerMovement : MonoBehaviour
 
         // Walking is shown only while horizontal speed is at least 0.3, which keeps the animation
         // from flickering near standstill.
-        animator.SetBool(IsWalking, !(Mathf.Abs(rb.linearVelocity.x) < 0.3));
+        animator.SetBool(IsWalking, Mathf.Abs(rb.linearVelocity.x) >= 0.3);
 
         UpdateCooldown();
         
@@ -280,7 +280,7 @@ public class PlayerMovement : MonoBehaviour
             return;
         // Only an upward-moving player passes through a one-way platform; falling or resting
         // players still collide with it.
-        if (!(rb.linearVelocity.y > 0f))
+        if (rb.linearVelocity.y <= 0f)
             return;
         
         Physics2D.IgnoreCollision(GetComponent<Collider2D>(), other, true);

@@ -445,8 +445,7 @@ public class PlayerMovement : MonoBehaviour
         cooldownFillImage.color = cooldownFillColor;
         cooldownFillImage.type = UnityEngine.UI.Image.Type.Filled;
         cooldownFillImage.fillMethod = UnityEngine.UI.Image.FillMethod.Radial360;
-        // Origin 2 is the top for a radial fill, so the sweep starts at the top.
-        cooldownFillImage.fillOrigin = 2;
+        cooldownFillImage.fillOrigin = (int)UnityEngine.UI.Image.Origin360.Top;
 
         GameObject textGO = new GameObject("Text");
         textGO.transform.SetParent(cooldownUIPanel.transform, false);

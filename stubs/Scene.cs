@@ -111,6 +111,7 @@ namespace UnityEngine.UI
     {
         public enum Type { Simple, Sliced, Tiled, Filled }
         public enum FillMethod { Horizontal, Vertical, Radial90, Radial180, Radial360 }
+        public enum Origin360 { Bottom, Right, Top, Left }
 
         [SerializeField] private float m_FillAmount = 1f;
         public Type type;

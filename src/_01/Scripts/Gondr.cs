@@ -673,7 +673,7 @@ namespace _01.Scripts
                 if (laserObj == null || line == null || isDead || targetPlayer == null) break;
                 Vector3 dir = (targetPlayer.transform.position - transform.position).normalized;
                 Vector3 start = transform.position;
-                Vector3 end = start + dir * 25f;
+                Vector3 end = start + dir * laserDmg.length;
                 line.SetPosition(0, start);
                 line.SetPosition(1, end);
                 elapsed += Time.deltaTime;
@@ -716,7 +716,7 @@ namespace _01.Scripts
             Vector3 start = transform.position;
             // Aimed once when fired. Unlike the tracking laser, it does not follow the player
             // afterwards.
-            Vector3 end = start + dir * 20f;
+            Vector3 end = start + dir * laserDmg.length;
             line.SetPosition(0, start);
             line.SetPosition(1, end);
             while (elapsed < duration)

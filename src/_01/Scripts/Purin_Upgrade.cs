@@ -456,7 +456,7 @@ namespace _01.Scripts
                 angle += angularSpeed * Time.deltaTime;
                 Vector3 dir = Quaternion.Euler(0, 0, angle) * Vector3.up;
                 Vector3 start = transform.position;
-                Vector3 end = start + dir * 20f;
+                Vector3 end = start + dir * laser.length;
                 lr.SetPosition(0, start);
                 lr.SetPosition(1, end);
                 elapsed += Time.deltaTime;

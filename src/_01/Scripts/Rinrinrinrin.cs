@@ -389,7 +389,7 @@ namespace _01.Scripts
             // boss's position at that moment.
             Vector3 dir = (targetPlayer.transform.position - transform.position).normalized;
             Vector3 start = transform.position;
-            Vector3 end = start + dir * 20f;
+            Vector3 end = start + dir * laserDamage.length;
             lr.SetPosition(0, start);
             lr.SetPosition(1, end);
 
